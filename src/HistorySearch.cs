@@ -127,12 +127,12 @@ namespace WG_Communication_Server
                         // catch.
                         res = line.Split(',');
                         date = res[0].Split('/');
-                        Int32 curDay = Convert.ToInt32(date[2]);
+                        Int32 curDay = Convert.ToInt32(date[0]) * 10000 + Convert.ToInt32(date[1]) * 100 + Convert.ToInt32(date[2]);
                         if (res[2] == m_Pattern.Name_Pattern)
                         {
                             // A zero Day2 means no range is set, and every line for the user is
-                            // returned. Otherwise only the day of the month is checked against
-                            // Day1 to Day2; year and month are ignored.
+                            // returned. Otherwise the whole date (year, month, day) is checked
+                            // against Year1/Month1/Day1 to Year2/Month2/Day2.
                             if (m_Pattern.Day2 == 0 && m_Pattern.Day2 == 0)
                             {
                                 // Handlers must be attached before the search starts; a null event
@@ -141,7 +141,8 @@ namespace WG_Communication_Server
                             }
                             else
                             {
-                                if (curDay >= m_Pattern.Day1 && curDay <= m_Pattern.Day2)
+                                if (curDay >= m_Pattern.Year1 * 10000 + m_Pattern.Month1 * 100 + m_Pattern.Day1 &&
+                                    curDay <= m_Pattern.Year2 * 10000 + m_Pattern.Month2 * 100 + m_Pattern.Day2)
                                 {
                                     OnResultReturn(line);
                                 }
