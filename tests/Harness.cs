@@ -29,7 +29,6 @@ namespace WG_Communication_Server.Tests
             Server.portNum = Port;
             Server.logtype = true;
             Server.m_FileTransmit = true;
-            while (Server.GetServerStatus() != 0) { }
         }
 
         public void Dispose()
@@ -110,9 +109,10 @@ namespace WG_Communication_Server.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
+        /// <summary>Calls an event handler of the form; the handlers read neither argument.</summary>
         protected static void Call(object owner, string name)
         {
-            owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, new object[] { null, EventArgs.Empty });
+            owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, new object[] { null, null });
         }
 
         protected static void Click(Form form, string button)

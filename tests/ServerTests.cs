@@ -41,8 +41,7 @@ namespace WG_Communication_Server.Tests
             NotifyIcon icon = Field<NotifyIcon>(server, "WG_ServerIcon");
             ContextMenu menu = icon.ContextMenu;
 
-            server.GetType().GetMethod("WG_ServerIcon_MouseMove", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(server, new object[] { null, null });
+            Call(server, "WG_ServerIcon_MouseMove");
             Call(server, "WG_ServerIcon_DoubleClick");
             Assert.Equal("Server Status: On", icon.Text);
             Assert.True(server.Visible);
