@@ -466,6 +466,14 @@ namespace WG_Communication_Server
                 MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (diaResult == DialogResult.No)
                     return;
+                // A changed name must not be used by another account, compared without case as
+                // in Add.
+                if (Usr_NameTxt.Text.ToLower() != Server.User_AccountList[User_List.SelectedIndex].user_name.ToLower() &&
+                    !CheckAcoount(Usr_NameTxt.Text))
+                {
+                    MessageBox.Show("The Account already existed.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
+                }
 
                 // The same list slot is written back, since the account is read and replaced by
                 // index.
@@ -474,6 +482,7 @@ namespace WG_Communication_Server
                 UsrAccount.password = Usr_Pswd.Text;
                 UsrAccount.root_dir = Root_dir_label.Text;
                 Server.User_AccountList[User_List.SelectedIndex] = UsrAccount;    //Replace the data become the apply data
+                User_List.Items[User_List.SelectedIndex] = UsrAccount.user_name;
                 // Key generation is allowed only after a successful Apply; the catch below turns
                 // it off again.
                 m_Already_Apply = true;
@@ -555,9 +564,10 @@ namespace WG_Communication_Server
             // the account are removed at the same position.
             User_List.Items.RemoveAt(User_List.SelectedIndex);
             if (User_List.Items.Count > 0) {
-                // Selecting row 0 refills the fields through SelectedIndexChanged. The lines below
-                // then clear and disable them again.
+                // Selecting row 0 refills the fields through SelectedIndexChanged; only with no
+                // user left are they cleared and disabled below.
                 User_List.SelectedIndex = 0;
+                return;
             }
             Usr_NameTxt.Text = "";
             Usr_Pswd.Text = "";
@@ -565,6 +575,8 @@ namespace WG_Communication_Server
             Usr_NameTxt.Enabled = false;
             Usr_Pswd.Enabled = false;
             Root_dir_label.Enabled = false;
+            Root_DirBtn.Enabled = false;
+            GenerateUsrKey_Btn.Enabled = false;
         }
 
         //Button click for setting the dir for saving the transfer file.
@@ -664,15 +676,15 @@ namespace WG_Communication_Server
                 }
                 // The name is passed in with capacity 32, and the native call gets that capacity
                 // as the buffer length.
-                sb = new StringBuilder(Usr_NameTxt.Text, 32);
+                sb = new StringBuilder(account.user_name, 32);
                 Generate_UserKey(sb, sb.Capacity);
                 // The key file is written to the working directory as "<name>-key.bin". It is
                 // copied into the user's root folder, overwriting any old key, then deleted from
                 // its first location.
-                if (File.Exists(".\\" + Usr_NameTxt.Text + "-key.bin"))
+                if (File.Exists(".\\" + account.user_name + "-key.bin"))
                 {
-                    string srcFile = ".\\" + Usr_NameTxt.Text + "-key.bin";
-                    string dstFile = Usr_NameTxt.Text + "-key.bin";
+                    string srcFile = ".\\" + account.user_name + "-key.bin";
+                    string dstFile = account.user_name + "-key.bin";
                     File.Copy(srcFile, account.root_dir + "\\" + dstFile, true);
                     File.Delete(srcFile);
                     System.Diagnostics.Process.Start("explorer.exe", account.root_dir + "\\");

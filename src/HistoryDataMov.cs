@@ -75,7 +75,7 @@ namespace WG_Communication_Server
             DateTime dt = DateTime.Now;
             // When the date has moved on, the folders and header file for the new date are made
             // ahead of time.
-            if ((dt - curr_Date).Days > 1)
+            if (dt.Date != curr_Date.Date)
             {
                 curr_Date = dt;
                 CreateDirByDate(curr_Date);
@@ -155,6 +155,10 @@ namespace WG_Communication_Server
             while (!sr.EndOfStream)
             {
                 tmp = sr.ReadLine();
+                // A blank line, or one whose first field is no year/month/day date, has no history
+                // file and is skipped.
+                if (tmp.Split(',')[0].Split('/').Length < 3)
+                    continue;
                 string path2 = analyze_CreateDir(tmp);
                 // The output file is reopened only when the target path changes, so a run of lines
                 // with the same date shares one writer.

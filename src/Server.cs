@@ -641,7 +641,7 @@ namespace WG_Communication_Server
 
                 // ClearView marshals to the UI thread with Invoke, which blocks this thread until
                 // the grids are empty. Filling the lists therefore never overlaps the clearing.
-                if (onStart != null)
+                if (onStart != null && !_shouldStop)
                     onStart();
 
                 
@@ -693,13 +693,14 @@ namespace WG_Communication_Server
                     return;
                 }
 
-                if (onEnd != null)
+                if (onEnd != null && !_shouldStop)
                     onEnd();
 
                 // Reset before waiting, so a signal that arrived during the walk is discarded and
-                // the next pass waits for a fresh tick.
+                // the next pass waits for a fresh tick; a stop requested meanwhile ends the loop.
                 GetListEvent.Reset();
-                GetListEvent.WaitOne();
+                if (!_shouldStop)
+                    GetListEvent.WaitOne();
                 
             }
         }
@@ -759,16 +760,19 @@ namespace WG_Communication_Server
             AgentGridView.Columns[1].SortMode = DataGridViewColumnSortMode.NotSortable;
             AgentGridView.Columns[1].Name = "Status";
 
-
-            // The worker starts only after the grids have their columns, because its first pass
-            // fills them right away.
-            m_ClientList.StartGetClient();
-
             UpdateListTimer = new System.Windows.Forms.Timer();
             UpdateListTimer.Interval = 8000;
             UpdateListTimer.Tick += new System.EventHandler(UpdateListTick);
             UpdateListTimer.Start();
 
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            // The worker starts only after the grids have their columns and the window handle
+            // exists, because its first pass fills them right away through Invoke.
+            m_ClientList.StartGetClient();
         }
 
         private void UpdateListTick(object sender, EventArgs args)

@@ -92,6 +92,6 @@ namespace WG_Communication_Server
     public enum History_Log
     {
         Log_By_Month = 1,   //依月作紀錄
-        Log_By_Day = 1      //依日作紀錄
+        Log_By_Day = 2      //依日作紀錄
     }
 }

@@ -66,6 +66,38 @@ namespace WG_Communication_Server.Tests
         }
 
         [Fact]
+        public void ApplyAndRemove_KeepTheListAndTheAccountsInStep()
+        {
+            string alice = "alice,pa," + Path.GetFullPath("alicedir"), warning = null;
+            File.WriteAllText("account.txt", "bob,pw," + Path.GetFullPath("bobdir") + "\n" + alice + "\n");
+            string[] listed = null, kept = null;
+            bool enabledWithoutUser = true;
+            When<Add_UserForm>(form =>
+            {
+                ListBox list = Field<ListBox>(form, "User_List");
+                list.SelectedItem = "bob";
+                Field<TextBox>(form, "Usr_NameTxt").Text = "Alice";
+                Answer("OK", text => warning = text);
+                Apply(form, "bob");
+                Field<TextBox>(form, "Usr_NameTxt").Text = "carol";
+                Apply(form, "bob");
+                listed = list.Items.Cast<string>().ToArray();
+                Click(form, "Remove_Btn");
+                Apply(form, "alice");
+                kept = Server.User_AccountList.Select(a => a.user_name + "," + a.password + "," + a.root_dir).ToArray();
+                Click(form, "Remove_Btn");
+                enabledWithoutUser = Field<Button>(form, "GenerateUsrKey_Btn").Enabled || Field<Button>(form, "Root_DirBtn").Enabled;
+                form.Close();
+            });
+            Call(new Server(), "ManegeAccount_Click");
+
+            Assert.Equal("The Account already existed.", warning);
+            Assert.Equal(new[] { "carol", "alice" }, listed);
+            Assert.Equal(new[] { alice }, kept);
+            Assert.False(enabledWithoutUser);
+        }
+
+        [Fact]
         public void GenerateUserKey_AfterApplyPutsTheKeyInTheRootFolder()
         {
             File.WriteAllText("account.txt", "bob,pw," + Path.GetFullPath("bobdir") + "\n");

@@ -94,14 +94,14 @@ namespace WG_Communication_Server.Tests
             timer.Start();
         }
 
-        /// <summary>Answers the next message box with the button of that text, and keeps its text.</summary>
+        /// <summary>Answers the next message box that has a button of that text with it, and keeps its text.</summary>
         protected static void Answer(string button, Action<string> seen = null)
         {
             When<Form>(box =>
             {
                 if (seen != null) seen(Field<string>(box, "msgbox_text"));
                 Field<Button[]>(box, "buttons").First(b => b != null && b.Text.Replace("&", "") == button).PerformClick();
-            }, f => f.GetType().Name == "MessageBoxForm");
+            }, f => f.GetType().Name == "MessageBoxForm" && Field<Button[]>(f, "buttons").Any(b => b != null && b.Text.Replace("&", "") == button));
         }
 
         protected static T Field<T>(object owner, string name)

@@ -15,7 +15,8 @@ namespace WG_Communication_Server.Tests
         public void Archive_MovesTheLiveLogAtStartAndEveryHour(string byDay, string file)
         {
             File.WriteAllText("config", byDay + "\n1\n");
-            File.WriteAllText("tmphis.txt", "2026/11/5,10:00:00,bob,Login\n");
+            // A blank or undated line in the live log is skipped; the dated lines are still moved.
+            File.WriteAllText("tmphis.txt", "2026/11/5,10:00:00,bob,Login\n\nno date,bob\n");
 
             Server server = new Server();
             WaitFor(() => File.Exists(file) && File.ReadAllText(file).EndsWith("bob,Login\n"));

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -103,7 +104,14 @@ namespace WG_Communication_Server.Tests
             Server server = StartServer();
             TcpClient agent = Connect("LOGIN bob pw"), pac = Connect("PAC 12"), pac0 = Connect("PAC 0");
             WaitFor(() => Lines(server).Contains("Client Login"));
+            // Before its window exists the dialog's grids are left alone, as only the UI thread fills them.
+            using (ClientListView unshown = new ClientListView())
+            {
+                Thread.Sleep(300);
+                Assert.Equal(0, Field<DataGridView>(unshown, "PACPortView").Rows.Count);
+            }
             string[] ports = null, agents = null, portsLater = null;
+            Thread worker = null;
 
             When<ClientListView>(view =>
             {
@@ -115,6 +123,11 @@ namespace WG_Communication_Server.Tests
                 pac.Close();
                 WaitFor(() => agentView.Rows.Count == 0, 12000);
                 portsLater = portView.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
+                // Closed while a pass waits for this thread in Invoke: the worker must still end.
+                GetClientList lists = Field<GetClientList>(view, "m_ClientList");
+                worker = Field<Thread>(lists, "m_GetClientTh");
+                lists.SetManualEvent();
+                Thread.Sleep(300);
                 view.Close();
             });
             Call(server, "PORTIDStripBtn_Click");
@@ -122,6 +135,7 @@ namespace WG_Communication_Server.Tests
             Assert.Equal(new[] { "12" }, ports);
             Assert.Equal(new[] { "bob" }, agents);
             Assert.Empty(portsLater);
+            Assert.True(worker.Join(3000));
             pac0.Close();
         }
     }
