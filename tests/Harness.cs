@@ -97,11 +97,12 @@ namespace WG_Communication_Server.Tests
         /// <summary>Answers the next message box that has a button of that text with it, and keeps its text.</summary>
         protected static void Answer(string button, Action<string> seen = null)
         {
+            Func<Button, bool> named = b => b != null && b.Text.Replace("&", "") == button;
             When<Form>(box =>
             {
                 if (seen != null) seen(Field<string>(box, "msgbox_text"));
-                Field<Button[]>(box, "buttons").First(b => b != null && b.Text.Replace("&", "") == button).PerformClick();
-            }, f => f.GetType().Name == "MessageBoxForm" && Field<Button[]>(f, "buttons").Any(b => b != null && b.Text.Replace("&", "") == button));
+                Field<Button[]>(box, "buttons").First(named).PerformClick();
+            }, f => f.GetType().Name == "MessageBoxForm" && Field<Button[]>(f, "buttons").Any(named));
         }
 
         protected static T Field<T>(object owner, string name)
