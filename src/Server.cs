@@ -278,8 +278,8 @@ namespace WG_Communication_Server
             HisdataMove.checkHisWhileopen();
 
             MinimizeMenu = new SystemTray_ContexMenu();
-            MinimizeMenu.OnExitItemItemItemClick += new SystemTray_ContexMenu.OnWGMenuItemClick(ExitItem_Click);
-            MinimizeMenu.OnAboutItemItemItemClick += new SystemTray_ContexMenu.OnWGMenuItemClick(ShowAbout);
+            MinimizeMenu.OnExitItemClick += new SystemTray_ContexMenu.OnWGMenuItemClick(ExitItem_Click);
+            MinimizeMenu.OnAboutItemClick += new SystemTray_ContexMenu.OnWGMenuItemClick(ShowAbout);
             WG_ServerIcon.ContextMenu = MinimizeMenu;
             WG_ServerIcon.Icon = Properties.Resources.Neige_File_Server;
 

@@ -19,10 +19,10 @@ namespace WG_Communication_Server
 
         public delegate void OnWGMenuItemClick(object sender, EventArgs args);
 
-        public event OnWGMenuItemClick OnSettinItemClick;
-        public event OnWGMenuItemClick OnServerItemItemClick;
-        public event OnWGMenuItemClick OnExitItemItemItemClick;
-        public event OnWGMenuItemClick OnAboutItemItemItemClick;
+        public event OnWGMenuItemClick OnSettingItemClick;
+        public event OnWGMenuItemClick OnServerItemClick;
+        public event OnWGMenuItemClick OnExitItemClick;
+        public event OnWGMenuItemClick OnAboutItemClick;
 
 
         /// <summary>
@@ -43,14 +43,14 @@ namespace WG_Communication_Server
 
         private void SettingItem_Click(object sender, EventArgs args)
         {
-            if (OnSettinItemClick != null)
-                OnSettinItemClick(sender, args);
+            if (OnSettingItemClick != null)
+                OnSettingItemClick(sender, args);
         }
 
         private void ServerItem_Click(object sender, EventArgs args)
         {
-            if (OnServerItemItemClick != null)
-                OnServerItemItemClick(sender, args);
+            if (OnServerItemClick != null)
+                OnServerItemClick(sender, args);
         }
 
         /// <summary>
@@ -58,14 +58,14 @@ namespace WG_Communication_Server
         /// </summary>
         private void ExitItem_Click(object sender, EventArgs args)
         {
-            if (OnExitItemItemItemClick != null)
-                OnExitItemItemItemClick(sender, args);
+            if (OnExitItemClick != null)
+                OnExitItemClick(sender, args);
         }
 
         private void AboutItem_Click(object sender, EventArgs args)
         {
-            if (OnAboutItemItemItemClick != null)
-                OnAboutItemItemItemClick(sender, args);
+            if (OnAboutItemClick != null)
+                OnAboutItemClick(sender, args);
         }
 
     }
