@@ -8,10 +8,10 @@ namespace WG_Communication_Server
     /// </summary>
     public class AccountRW
     {
-        public delegate void AccountLisUpdateHandle(string[] arr);
-        public delegate void EndLisUpdateHandle();
-        public event AccountLisUpdateHandle AddAccountList;     //每讀到一個帳號
-        public event EndLisUpdateHandle EndAddAccount;          //讀取結束
+        public delegate void AccountListUpdateHandle(string[] arr);
+        public delegate void EndListUpdateHandle();
+        public event AccountListUpdateHandle AddAccountList;     //每讀到一個帳號
+        public event EndListUpdateHandle EndAddAccount;          //讀取結束
 
         private string m_path;
 
@@ -24,7 +24,7 @@ namespace WG_Communication_Server
         /// Raises AddAccountList with the fields of each line of the file, when it exists, then
         /// EndAddAccount. The root folder is the rest of the line, so it may hold commas.
         /// </summary>
-        public void LaodAccountList()
+        public void LoadAccountList()
         {
             if (File.Exists(m_path))
             {

@@ -386,9 +386,9 @@ namespace WG_Communication_Server
 
             if (result == DialogResult.OK)
             {
-                // CheckAcoount returns true when the name is not yet used, compared without case,
+                // CheckAccount returns true when the name is not yet used, compared without case,
                 // so "Bob" and "bob" count as the same account.
-                bool isCorrect = CheckAcoount(m_form.user_name);
+                bool isCorrect = CheckAccount(m_form.user_name);
                 if (isCorrect)
                 {
                     User_Account newUser = new User_Account();
@@ -469,7 +469,7 @@ namespace WG_Communication_Server
                 // A changed name must not be used by another account, compared without case as
                 // in Add.
                 if (Usr_NameTxt.Text.ToLower() != Server.User_AccountList[User_List.SelectedIndex].user_name.ToLower() &&
-                    !CheckAcoount(Usr_NameTxt.Text))
+                    !CheckAccount(Usr_NameTxt.Text))
                 {
                     MessageBox.Show("The Account already existed.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
@@ -549,17 +549,17 @@ namespace WG_Communication_Server
 
         private void Remove_Btn_Click(object sender, EventArgs e)
         {
-            User_Account acounts;
+            User_Account account;
             // With no selection the index is -1 and the indexer throws, so the click does nothing.
             try
             {
-                acounts = Server.User_AccountList[User_List.SelectedIndex];
+                account = Server.User_AccountList[User_List.SelectedIndex];
             }
             catch {
                 return;
             }
             
-            Server.User_AccountList.Remove(acounts);
+            Server.User_AccountList.Remove(account);
             // User_List.SelectedIndex still points at the removed row here, so the list item and
             // the account are removed at the same position.
             User_List.Items.RemoveAt(User_List.SelectedIndex);
@@ -644,13 +644,13 @@ namespace WG_Communication_Server
         }
 
         //Checking the account if existed.
-        private bool CheckAcoount(string account_name)
+        private bool CheckAccount(string account_name)
         {
             // Names are compared in lower case, so a match is not case-sensitive.
             string cur_name = account_name.ToLower();   //convert to lower case
             string cmp_name;
-            foreach (User_Account acounts in Server.User_AccountList) {
-                cmp_name = acounts.user_name.ToLower();
+            foreach (User_Account account in Server.User_AccountList) {
+                cmp_name = account.user_name.ToLower();
                 if (cur_name == cmp_name)
                 {
                     return false;

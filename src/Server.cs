@@ -148,7 +148,7 @@ namespace WG_Communication_Server
             this.toolStripButton2.Size = new System.Drawing.Size(36, 36);
             this.toolStripButton2.Text = "toolStripButton2";
             this.toolStripButton2.ToolTipText = "Manage Account";
-            this.toolStripButton2.Click += new System.EventHandler(this.ManegeAccount_Click);
+            this.toolStripButton2.Click += new System.EventHandler(this.ManageAccount_Click);
             // 
             // HistoryStripBtn
             // 
@@ -230,9 +230,9 @@ namespace WG_Communication_Server
 
             //accountobj
             accountobj = new AccountRW(".\\account.txt");
-            accountobj.AddAccountList +=new AccountRW.AccountLisUpdateHandle(this.AddAccount);
-            accountobj.EndAddAccount += new AccountRW.EndLisUpdateHandle(this.EndAdd);
-             accountobj.LaodAccountList();            
+            accountobj.AddAccountList +=new AccountRW.AccountListUpdateHandle(this.AddAccount);
+            accountobj.EndAddAccount += new AccountRW.EndListUpdateHandle(this.EndAdd);
+             accountobj.LoadAccountList();            
 
             ////設定Port number
             int port = portNum;
@@ -340,10 +340,10 @@ namespace WG_Communication_Server
                         ServerSetPorts(0);
                     ServerStart();
                 }
-                catch (Exception mwrException)
+                catch (Exception startException)
                 {
                     this.History_List.Items.Add("Server Start Fail");
-                    System.Console.WriteLine(mwrException.GetType().ToString());
+                    System.Console.WriteLine(startException.GetType().ToString());
                 }
             }
            
@@ -380,7 +380,7 @@ namespace WG_Communication_Server
         /// running service is told to reload it. On Cancel the list is cleared and reloaded from
         /// the file, so memory matches what is on disk.
         /// </summary>
-        private void ManegeAccount_Click(object sender, EventArgs e)//啟動設定使用者對話方塊
+        private void ManageAccount_Click(object sender, EventArgs e)//啟動設定使用者對話方塊
         {
             Add_UserForm addform = new Add_UserForm();
 
@@ -408,7 +408,7 @@ namespace WG_Communication_Server
             {
                 load_Complete = false;
                 User_AccountList.Clear();
-                accountobj.LaodAccountList();
+                accountobj.LoadAccountList();
             }
 
         }
@@ -542,7 +542,7 @@ namespace WG_Communication_Server
         }
     }
 
-    #region CLientListView
+    #region ClientListView
 
     public class GetClientList
     {
@@ -711,8 +711,8 @@ namespace WG_Communication_Server
         private GetClientList m_ClientList;
         private System.Windows.Forms.Timer UpdateListTimer;
         
-        private delegate void ClaarViewHandle();
-        private ClaarViewHandle m_ClearView;
+        private delegate void ClearViewHandle();
+        private ClearViewHandle m_ClearView;
 
         private delegate void AddDataGridViewHandle();
         private AddDataGridViewHandle m_AddDataGridView;
@@ -740,7 +740,7 @@ namespace WG_Communication_Server
             m_ClientList.onStart += new GetClientList.UpdateListHandler(ClearView);
             m_ClientList.onEnd += new GetClientList.UpdateListHandler(AddDataGridView);
 
-            m_ClearView = new ClaarViewHandle(this.ClearView);
+            m_ClearView = new ClearViewHandle(this.ClearView);
             m_AddDataGridView = new AddDataGridViewHandle(this.AddDataGridView);
 
             PACPortView.ColumnCount = 2;

@@ -44,7 +44,7 @@ namespace WG_Communication_Server.Tests
                 Field<RadioButton>(form, "Radio_HisLogByMon").Checked = true;
                 Click(form, "OK_Button");
             });
-            Call(server, "ManegeAccount_Click");
+            Call(server, "ManageAccount_Click");
 
             Assert.Equal("The Account already existed.", warning);
             Assert.True(Directory.Exists(bobdir));
@@ -60,7 +60,7 @@ namespace WG_Communication_Server.Tests
                 Click(form, "Remove_Btn");
                 form.Close();
             });
-            Call(restarted, "ManegeAccount_Click");
+            Call(restarted, "ManageAccount_Click");
 
             Assert.Equal(new[] { "bob", "alice" }, Server.User_AccountList.Select(a => a.user_name));
         }
@@ -89,7 +89,7 @@ namespace WG_Communication_Server.Tests
                 enabledWithoutUser = Field<Button>(form, "GenerateUsrKey_Btn").Enabled || Field<Button>(form, "Root_DirBtn").Enabled;
                 form.Close();
             });
-            Call(new Server(), "ManegeAccount_Click");
+            Call(new Server(), "ManageAccount_Click");
 
             Assert.Equal("The Account already existed.", warning);
             Assert.Equal(new[] { "carol", "alice" }, listed);
@@ -110,7 +110,7 @@ namespace WG_Communication_Server.Tests
                 try { Click(form, "GenerateUsrKey_Btn"); } catch (Win32Exception) { }
                 form.Close();
             });
-            Call(server, "ManegeAccount_Click");
+            Call(server, "ManageAccount_Click");
 
             Assert.Equal(32, new FileInfo(Path.Combine("bobdir", "bob-key.bin")).Length);
             Assert.False(File.Exists("bob-key.bin"));
@@ -133,7 +133,7 @@ namespace WG_Communication_Server.Tests
                     openAfterRefusals |= text == "abc" && form.Visible;
                 }
             });
-            Call(server, "ManegeAccount_Click");
+            Call(server, "ManageAccount_Click");
             Assert.Equal(5000, Server.portNum);
             When<Add_UserForm>(form =>
             {
@@ -141,7 +141,7 @@ namespace WG_Communication_Server.Tests
                 Field<CheckBox>(form, "EnableFTPCheck").Checked = false;
                 Click(form, "OK_Button");
             });
-            Call(server, "ManegeAccount_Click");
+            Call(server, "ManageAccount_Click");
 
             Assert.True(openAfterRefusals);
             Assert.Equal(new[] { "Port nummber value must set form 1000 to 9999.", "Please enter correct port number !",
