@@ -381,18 +381,18 @@ namespace WG_Communication_Server
         //Add_User button click
         private void Add_UserButton_Click(object sender, EventArgs e)
         {
-            Add_user m_form = new Add_user();
-            DialogResult result = m_form.ShowDialog();
+            Add_user addUserForm = new Add_user();
+            DialogResult result = addUserForm.ShowDialog();
 
             if (result == DialogResult.OK)
             {
                 // CheckAccount returns true when the name is not yet used, compared without case,
                 // so "Bob" and "bob" count as the same account.
-                bool isCorrect = CheckAccount(m_form.user_name);
+                bool isCorrect = CheckAccount(addUserForm.user_name);
                 if (isCorrect)
                 {
                     User_Account newUser = new User_Account();
-                    newUser.user_name = m_form.user_name;
+                    newUser.user_name = addUserForm.user_name;
                     // A new account starts with an empty password; the folder is only created when
                     // Apply is pressed.
                     newUser.password = "";

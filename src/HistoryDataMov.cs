@@ -15,7 +15,7 @@ namespace WG_Communication_Server
         /// Holds the tick count of the last move (or of construction); the one-hour interval in
         /// checkHisFile is measured from it.
         /// </summary>
-        private TimeSpan CurrentTime;                   //目前的時間
+        private TimeSpan LastMoveTime;
         private TimeSpan NextTime;                      //下一個發生事件時的時間
         private bool _recordbyday = false;
         public bool RecordByDay
@@ -42,7 +42,7 @@ namespace WG_Communication_Server
             // new date folders.
             curr_Date = DateTime.Now;
             //current time
-            CurrentTime = new TimeSpan(curr_Date.Ticks);
+            LastMoveTime = new TimeSpan(curr_Date.Ticks);
             _recordbyday = recordtype;
             // The root must exist before CreateDirByDate builds the year and month folders under
             // it.
@@ -69,7 +69,7 @@ namespace WG_Communication_Server
             //設定下一事件時間
             NextTime = new TimeSpan(DateTime.Now.Ticks);
             //計算時間差
-            TimeSpan duration = NextTime.Subtract(CurrentTime).Duration();
+            TimeSpan duration = NextTime.Subtract(LastMoveTime).Duration();
 
             //檢查年月日
             DateTime dt = DateTime.Now;
@@ -86,7 +86,7 @@ namespace WG_Communication_Server
             {
                 // The timer is reset before the copy, so a failed copy is not retried until
                 // another hour has passed.
-                CurrentTime = NextTime;
+                LastMoveTime = NextTime;
                 try
                 {
                     // The live log is copied into the history folder, overwriting any earlier
@@ -144,9 +144,9 @@ namespace WG_Communication_Server
             //宣告檔案路徑
             string path = rootdir + @"tmphis.txt";
 
-            string tmp;                     //紀錄目前的紀錄檔
-            string tmp2;                    //紀錄下一個紀錄檔
-            tmp2 = "";
+            string line;                    //紀錄目前的紀錄檔
+            string last_path;
+            last_path = "";
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(fs);//讀檔案
             FileStream fs2 = null;
@@ -154,30 +154,30 @@ namespace WG_Communication_Server
 
             while (!sr.EndOfStream)
             {
-                tmp = sr.ReadLine();
+                line = sr.ReadLine();
                 // A blank line, or one whose first field is no year/month/day date, has no history
                 // file and is skipped.
-                if (tmp.Split(',')[0].Split('/').Length < 3)
+                if (line.Split(',')[0].Split('/').Length < 3)
                     continue;
-                string path2 = analyze_CreateDir(tmp);
+                string line_path = analyze_CreateDir(line);
                 // The output file is reopened only when the target path changes, so a run of lines
                 // with the same date shares one writer.
-                if (tmp2 != path2)
+                if (last_path != line_path)
                 {
                     if (sw != null)
                     {
                         sw.Close();
                         fs2.Close();
                     }
-                    fs2 = new FileStream(path2, FileMode.Append, FileAccess.Write);
+                    fs2 = new FileStream(line_path, FileMode.Append, FileAccess.Write);
                     sw = new StreamWriter(fs2);
-                    sw.WriteLine(tmp);
+                    sw.WriteLine(line);
                 }
                 else
-                    sw.WriteLine(tmp);
+                    sw.WriteLine(line);
                 // The path is remembered after every line so the next line can be compared with
                 // it.
-                tmp2 = path2;
+                last_path = line_path;
             }
             if (sw != null)
             {

@@ -101,9 +101,9 @@ namespace WG_Communication_Server
         //Search in a new thread
         private void StartSearch()
         {
-            bool err_flag = false;
-            err_flag = GetSearchDir();
-            if (!err_flag)
+            bool dir_found = false;
+            dir_found = GetSearchDir();
+            if (!dir_found)
             {
                 // When this early return is taken, OnEndSearch never fires, so the caller only
                 // sees the error through Error_Msg.
@@ -160,28 +160,28 @@ namespace WG_Communication_Server
         private bool GetSearchDir() {
             if (!Directory.Exists(search_dir))
                 return false;
-            string[] month_dir = Directory.GetDirectories(search_dir);
-            if (month_dir.Length == 0)
+            string[] year_dir = Directory.GetDirectories(search_dir);
+            if (year_dir.Length == 0)
                 return false;
             SearchDir.Clear();
             // This temp file is searched first. It is added without checking it exists, so if it
             // is missing, opening it throws on the search thread.
             SearchDir.Add(".\\tmphis.txt");
-            for (int i = 0; i < month_dir.Length; i++)
+            for (int i = 0; i < year_dir.Length; i++)
             {
-                // The expected layout is History\<month>\<user>\*.txt, three levels deep.
-                string[] userDir = Directory.GetDirectories(month_dir[i]);  //brobuuid directory
-                if (userDir.Length == 0) continue;
-                for (int j = 0; j < userDir.Length; j++)
+                // The expected layout is History\<year>\<month>\*.txt, three levels deep.
+                string[] month_dir = Directory.GetDirectories(year_dir[i]);
+                if (month_dir.Length == 0) continue;
+                for (int j = 0; j < month_dir.Length; j++)
                 {
-                    string[] tmpSch = Directory.GetFiles(userDir[j], "*.txt");
-                    if (tmpSch.Length == 0) continue;
-                    for (int z = 0; z < tmpSch.Length; z++)
+                    string[] his_files = Directory.GetFiles(month_dir[j], "*.txt");
+                    if (his_files.Length == 0) continue;
+                    for (int z = 0; z < his_files.Length; z++)
                     {
-                        string name = Path.GetFileName(tmpSch[z]);
+                        string name = Path.GetFileName(his_files[z]);
                         if (IsSearchHisFile(name))
                         {
-                            SearchDir.Add(tmpSch[z]);
+                            SearchDir.Add(his_files[z]);
                         }
                     }
                 } 

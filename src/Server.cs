@@ -386,10 +386,10 @@ namespace WG_Communication_Server
 
             addform.SettingLogType(logtype);
             DialogResult status = addform.ShowDialog();
-            String configpath = ".\\account.txt";
+            String accountpath = ".\\account.txt";
             if (status == DialogResult.OK) //確定
             {
-                File.Create(configpath).Close();
+                File.Create(accountpath).Close();
                 accountobj.WriteAccountList();
                 if (server_start)
                 {

@@ -26,7 +26,7 @@ namespace WG_Communication_Server.Tests
             File.AppendAllText("tmphis.txt", "2026/11/5,11:00:00,bob,Logout\n");
             HistoryDataMov mover = Field<HistoryDataMov>(server, "HisdataMove");
             Assert.False(mover.checkHisFile());
-            typeof(HistoryDataMov).GetField("CurrentTime", BindingFlags.Instance | BindingFlags.NonPublic)
+            typeof(HistoryDataMov).GetField("LastMoveTime", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(mover, new TimeSpan(DateTime.Now.AddMinutes(-61).Ticks));
             Assert.True(mover.checkHisFile());
             WaitFor(() => File.ReadAllText(file).EndsWith("bob,Logout\n"));
