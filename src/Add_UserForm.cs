@@ -492,12 +492,6 @@ namespace WG_Communication_Server
                 {
                     try
                     {
-                        // Both branches create the same root_dir; CreateDirectory does nothing if
-                        // the folder already exists.
-                        if (!Directory.Exists("D:\\FENRIREL-Connunication-Server\\"))
-                        {                            
-                            Directory.CreateDirectory(UsrAccount.root_dir);
-                        }
                         Directory.CreateDirectory(UsrAccount.root_dir);
                     }
                     catch {
@@ -540,7 +534,6 @@ namespace WG_Communication_Server
                 Usr_Pswd.Enabled = true;
                 Root_dir_label.Enabled = true;
                 Root_DirBtn.Enabled = true;
-                Set_UserButton.Enabled = true;
                 Set_UserButton.Enabled = true;
                 GenerateUsrKey_Btn.Enabled = false;
                 m_Already_Apply = false;

@@ -55,8 +55,7 @@ namespace WG_Communication_Server
             // move copies it.
             if (!File.Exists(@".\tmphis.txt"))
             {
-                FileStream fs = File.Create(@".\tmphis.txt");
-                fs.Close();
+                File.Create(@".\tmphis.txt").Close();
             }
 
         }//constructor
@@ -145,8 +144,7 @@ namespace WG_Communication_Server
             string path = rootdir + @"tmphis.txt";
 
             string line;                    //紀錄目前的紀錄檔
-            string last_path;
-            last_path = "";
+            string last_path = "";
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(fs);//讀檔案
             FileStream fs2 = null;
@@ -195,13 +193,12 @@ namespace WG_Communication_Server
         private string analyze_CreateDir(string logstring)
         {
             string logpath = null;       //紀錄檔放置的歷史路徑
-            string strRead = logstring;
             string[] strL, strP;
             string root, path;
             // The first comma field must hold the date as year/month/day. For example,
             // "2008/3/5,..." goes into History\2008\3\. By month there it goes to
             // History-2008-3.txt, by day to History-2008-3-5.txt.
-            strL = strRead.Split(',');      //解析第一個字串，因為第一個字串包含時間 
+            strL = logstring.Split(',');    //解析第一個字串，因為第一個字串包含時間 
             strP = strL[0].Split('/');      //解析第一個字串中的yyyy/mm/dd
             root = rootdir + strP[0] + @"\";
             if (!Directory.Exists(root))

@@ -101,8 +101,7 @@ namespace WG_Communication_Server
         //Search in a new thread
         private void StartSearch()
         {
-            bool dir_found = false;
-            dir_found = GetSearchDir();
+            bool dir_found = GetSearchDir();
             if (!dir_found)
             {
                 // When this early return is taken, OnEndSearch never fires, so the caller only
@@ -133,7 +132,7 @@ namespace WG_Communication_Server
                             // A zero Day2 means no range is set, and every line for the user is
                             // returned. Otherwise the whole date (year, month, day) is checked
                             // against Year1/Month1/Day1 to Year2/Month2/Day2.
-                            if (m_Pattern.Day2 == 0 && m_Pattern.Day2 == 0)
+                            if (m_Pattern.Day2 == 0)
                             {
                                 // Handlers must be attached before the search starts; a null event
                                 // throws, and the empty catch then skips that line silently.

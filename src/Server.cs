@@ -213,7 +213,7 @@ namespace WG_Communication_Server
         {
             InitializeComponent();
 
-            User_AccountList = new List<User_Account>(); ;//存放多個使用者account資料
+            User_AccountList = new List<User_Account>();//存放多個使用者account資料
 
            
             toolStrip1.Renderer = new Server_ToolStrip();
@@ -235,10 +235,9 @@ namespace WG_Communication_Server
              accountobj.LoadAccountList();            
 
             ////設定Port number
-            int port = portNum;
             // Sets the port before the config is read, so m_FileTransmit still has its default
             // here.
-            ServerSetPorts(port);
+            ServerSetPorts(portNum);
 
             //讀取config
             if (!File.Exists(".\\config"))
@@ -357,9 +356,7 @@ namespace WG_Communication_Server
        private void GetServerMsg(Object sender, EventArgs args)//轉換Server端產生的訊息編號為訊息字串
                                                                //並更新成功送出與失敗訊息
         {
-            int response_code = 0;
-
-            response_code = GetServerStatus();
+            int response_code = GetServerStatus();
 
             // An empty string means there is no new message. Selecting the last item keeps the
             // list scrolled to the newest line.
@@ -421,7 +418,7 @@ namespace WG_Communication_Server
         private void HistorySearchBtn_Click(object sender, EventArgs e)//啟動歷史紀錄檢視對話方塊
         {
             History_Form form = new History_Form();
-            DialogResult status = form.ShowDialog();
+            form.ShowDialog();
         }
 
         /// <summary>
@@ -430,8 +427,7 @@ namespace WG_Communication_Server
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            DialogResult status;
-            status = MessageBox.Show("Are you sure to exit ?\nThis will stop the WG-Communication-Server.", "Exit", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult status = MessageBox.Show("Are you sure to exit ?\nThis will stop the WG-Communication-Server.", "Exit", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
 
             if (status == DialogResult.No)
@@ -485,15 +481,12 @@ namespace WG_Communication_Server
         }
         
         /// <summary>
-        /// Both branches give RecordByDay the same value, so it always follows logtype. The config
-        /// is then rewritten from its start in the same two-line order the constructor reads.
+        /// RecordByDay follows logtype. The config is then rewritten from its start in the same
+        /// two-line order the constructor reads.
         /// </summary>
         private void HisLogTypeChange()
         {
-            if (logtype == true)
-                HisdataMove.RecordByDay = logtype;
-            else
-                HisdataMove.RecordByDay = logtype;
+            HisdataMove.RecordByDay = logtype;
             HisdataMove.CreateDirByDate();
             StreamWriter sw = new StreamWriter(File.Open(".\\config", FileMode.Open, FileAccess.Write));
             if (logtype)
@@ -637,7 +630,7 @@ namespace WG_Communication_Server
                 m_ListAgentID.Clear();
                 m_ListPACID.Clear();
 
-                bool returnvalue = GetAgentID_List(ref AgentID_ptr);
+                GetAgentID_List(ref AgentID_ptr);
 
                 // ClearView marshals to the UI thread with Invoke, which blocks this thread until
                 // the grids are empty. Filling the lists therefore never overlaps the clearing.
@@ -671,7 +664,7 @@ namespace WG_Communication_Server
                     return;
                 }
 
-                returnvalue = GetPORTID_List(ref PacID_ptr);
+                GetPORTID_List(ref PacID_ptr);
                 try
                 {
 
@@ -866,9 +859,7 @@ namespace WG_Communication_Server
         /// </summary>
         private String[] ConvertAgentToStr(AgentID node)
         {
-            String[] info = null;
-
-            info = new String [2];
+            String[] info = new String[2];
             info[0] = node.login_name;
             info[1] = "Connected";
             return info;
