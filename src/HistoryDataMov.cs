@@ -153,11 +153,9 @@ namespace WG_Communication_Server
             while (!sr.EndOfStream)
             {
                 line = sr.ReadLine();
-                // A blank line, or one whose first field is no year/month/day date, has no history
-                // file and is skipped.
-                if (line.Split(',')[0].Split('/').Length < 3)
-                    continue;
                 string line_path = analyze_CreateDir(line);
+                if (line_path == null)
+                    continue;
                 // The output file is reopened only when the target path changes, so a run of lines
                 // with the same date shares one writer.
                 if (last_path != line_path)
@@ -200,13 +198,15 @@ namespace WG_Communication_Server
             // History-2008-3.txt, by day to History-2008-3-5.txt.
             strL = logstring.Split(',');    //解析第一個字串，因為第一個字串包含時間 
             strP = strL[0].Split('/');      //解析第一個字串中的yyyy/mm/dd
+            // A blank line, or one whose first field is no year/month/day date, has no history
+            // file: null is returned, no folder is made, and the caller skips the line.
+            if (strP.Length < 3)
+                return null;
             root = rootdir + strP[0] + @"\";
             if (!Directory.Exists(root))
             {
                 Directory.CreateDirectory(root);
             }
-            // With no '/' in the first field, indexing strP[1] throws; by day, strP[2] needs a
-            // second '/'.
             root = root + strP[1] + @"\";
             if (!Directory.Exists(root))
             {
