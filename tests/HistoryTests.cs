@@ -19,7 +19,8 @@ namespace WG_Communication_Server.Tests
             File.WriteAllText("tmphis.txt", "2026/11/5,10:00:00,bob,Login\n\nno date,bob\n");
 
             Server server = new Server();
-            WaitFor(() => File.Exists(file) && File.ReadAllText(file).EndsWith("bob,Login\n"));
+            // The mover deletes its copy of the live log once it has closed the history file.
+            WaitFor(() => !File.Exists("History/tmphis.txt"));
             Assert.Equal(Path.GetFileName(file) + "\n2026/11/5,10:00:00,bob,Login\n", File.ReadAllText(file));
             Assert.Equal(0, new FileInfo("tmphis.txt").Length);
 
@@ -29,7 +30,8 @@ namespace WG_Communication_Server.Tests
             typeof(HistoryDataMov).GetField("LastMoveTime", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(mover, new TimeSpan(DateTime.Now.AddMinutes(-61).Ticks));
             Assert.True(mover.checkHisFile());
-            WaitFor(() => File.ReadAllText(file).EndsWith("bob,Logout\n"));
+            WaitFor(() => !File.Exists("History/tmphis.txt"));
+            Assert.EndsWith("bob,Logout\n", File.ReadAllText(file));
         }
 
         private static string[] Search(string user, DateTime from = default(DateTime), DateTime to = default(DateTime))
